@@ -1,0 +1,2 @@
+/// <summary>Public vs private server mode.</summary>
+public enum LuckyBlockMode { PublicServer, PrivateServer }

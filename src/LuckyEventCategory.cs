@@ -1,0 +1,2 @@
+/// <summary>What a roll lands in.</summary>
+public enum LuckyEventCategory { Lucky, Unlucky, Chaotic, Wacky }
