@@ -285,7 +285,7 @@ internal static class LuckyProfileStore
 
         if (ModeManager.EditionConfig != null)
         {
-            var target = profile.GeneralFor(GK_Edition, 0f) >= 0.5f ? LuckyBlockMode.Private : LuckyBlockMode.Public;
+            var target = profile.GeneralFor(GK_Edition, 0f) >= 0.5f ? LuckyBlockMode.PrivateServer : LuckyBlockMode.PublicServer;
             if (ModeManager.EditionConfig.Value != target)
             {
                 ModeManager.EditionConfig.Value = target;

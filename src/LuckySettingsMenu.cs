@@ -434,7 +434,7 @@ public class LuckySettingsMenu : MonoBehaviour
 				{
 					// The toggle reads ModeManager.IsPrivate rather than the config value. The row
 					// label says a restart is required.
-					ModeManager.EditionConfig.Value = ModeManager.IsPrivate ? LuckyBlockMode.Public : LuckyBlockMode.Private;
+					ModeManager.EditionConfig.Value = ModeManager.IsPrivate ? LuckyBlockMode.PublicServer : LuckyBlockMode.PrivateServer;
 					MarkProfileDirty();
 				}
 				break;
