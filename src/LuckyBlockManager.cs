@@ -7,6 +7,7 @@ using REPOLib.Modules;
 public class LuckyBlockManager : MonoBehaviour
 {
     public static LuckyBlockManager Instance { get; private set; }
+    private readonly List<GameObject> _blocks = new List<GameObject>();
 
     private void Awake()
     {
@@ -30,9 +31,16 @@ public class LuckyBlockManager : MonoBehaviour
             return spawned;
         }
 
-        if (!ModeManager.IsPrivate)
-            return SpawnPublic(positions, spawned);
-        return SpawnPrivate(positions, spawned);
+        _blocks.AddRange(!ModeManager.IsPrivate ? SpawnPublic(positions, spawned) : SpawnPrivate(positions, spawned));
+        return spawned;
+    }
+
+    // The F9/F10/F12 test spawns.
+    private void Update()
+    {
+        if (Input.GetKeyDown(KeyCode.F9)) SpawnUtils.SpawnValuableByName(null);
+        if (Input.GetKeyDown(KeyCode.F10)) SpawnUtils.SpawnItemByName(null);
+        if (Input.GetKeyDown(KeyCode.F12)) SpawnUtils.SpawnEnemyByName(null);
     }
 
     private List<GameObject> SpawnPrivate(List<Vector3> positions, List<GameObject> spawned)
@@ -99,6 +107,9 @@ public class LuckyBlockManager : MonoBehaviour
 
     internal void ClearBlocks()
     {
+        foreach (GameObject block in _blocks)
+            if (block != null) Destroy(block);
+        _blocks.Clear();
     }
 
 }

@@ -74,6 +74,7 @@ public class LuckyBlockPlugin : BaseUnityPlugin
         LuckyBlockSpawner.BindConfig(Config);
         EventHelpers.BindConfig(Config);
         CategoryWeights.BindConfig(Config);
+        LuckyEventLog.BindConfig(Config);
         LuckyEventRegistry.BindConfig(Config);   // per-entry chance — gives the entries their weights
         // Runs after every BindConfig call so the profile can overwrite entries that already
         // exist.
