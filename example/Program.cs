@@ -3,6 +3,7 @@
 // a small level, loads it and has the player open the nearest lucky block. The edition comes from
 // BepInEx/config/com.tonnom.luckyblock.cfg ([General] Edition = PublicServer or PrivateServer).
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Photon.Pun;
 using REPOLib.Modules;
@@ -14,40 +15,60 @@ internal static class Program
     private static void Main()
     {
         RegisterContent();
+        LoadPlugin();
+        PlayerAvatar player = LoadLevel(rooms: 10);
 
-        // BepInEx's chainloader: one kept manager object holding the plugins.
-        var manager = new GameObject("BepInEx_Manager");
-        UnityEngine.Object.DontDestroyOnLoad(manager);
-        manager.AddComponent<LuckyBlockPlugin>();
-
-        var run = new GameObject("Run Manager").AddComponent<RunManager>();
-        UnityEngine.Object.DontDestroyOnLoad(run);
-        run.inLevel = true;
-
-        SceneManager.LoadScene("Level - Manor", LoadSceneMode.Single);
-        PlayerAvatar player = CreatePlayer();
-        CreateLevel(rooms: 10);
-        SemiFunc.OnLevelGenDone();
-        Engine.Run(2f);
-
-        var blocks = UnityEngine.Object.FindObjectsOfType<LuckyBlock>().Select(b => b.gameObject)
-            .Concat(UnityEngine.Object.FindObjectsOfType<ItemAttributes>().Where(a => a.GetItemNameLocalized() == "Lucky Block").Select(a => a.gameObject))
-            .ToList();
+        List<GameObject> blocks = LuckyBlocks();
         Console.WriteLine($"Edition {ModeManager.CurrentEdition}: {blocks.Count} lucky block(s) spawned.");
         if (blocks.Count == 0) return;
-
-        GameObject nearest = blocks.OrderBy(b => Vector3.Distance(b.transform.position, player.transform.position)).First();
-        player.transform.position = nearest.transform.position;
-        player.GetComponent<PhysGrabber>().Grab(nearest.GetComponent<PhysGrabObject>());
-        Input.Press(KeyCode.E);   // the Private edition's lucky item opens with Interact
-        Engine.Run(1f);
+        Open(player, blocks.OrderBy(b => Vector3.Distance(b.transform.position, player.transform.position)).First());
 
         Console.WriteLine("Event log:");
         foreach (RandomEventRoller.EventLogEntry e in RandomEventRoller.EventLog)
             Console.WriteLine($"  {e.Timestamp} {e.Label}");
     }
 
-    private static void RegisterContent()
+    // BepInEx's chainloader: one kept manager object holding the plugins.
+    internal static LuckyBlockPlugin LoadPlugin()
+    {
+        var manager = new GameObject("BepInEx_Manager");
+        UnityEngine.Object.DontDestroyOnLoad(manager);
+        return manager.AddComponent<LuckyBlockPlugin>();
+    }
+
+    // The game loads a level scene, generates it, then calls OnLevelGenDone.
+    internal static PlayerAvatar LoadLevel(int rooms)
+    {
+        if (RunManager.instance == null)
+        {
+            var run = new GameObject("Run Manager").AddComponent<RunManager>();
+            UnityEngine.Object.DontDestroyOnLoad(run);
+        }
+        RunManager.instance.inLevel = true;
+        SceneManager.LoadScene("Level - Manor", LoadSceneMode.Single);
+        PlayerAvatar player = CreatePlayer("Player");
+        CreateLevel(rooms);
+        SemiFunc.OnLevelGenDone();
+        Engine.Run(2f);
+        return player;
+    }
+
+    // A Public block carries LuckyBlock; a Private one is the item whose grab text reads "Lucky Block".
+    internal static List<GameObject> LuckyBlocks() =>
+        UnityEngine.Object.FindObjectsOfType<LuckyBlock>().Select(b => b.gameObject)
+            .Concat(UnityEngine.Object.FindObjectsOfType<ItemAttributes>().Where(a => a.GetItemNameLocalized() == "Lucky Block").Select(a => a.gameObject))
+            .ToList();
+
+    // The player walks to the block, grabs it and presses Interact (E), which opens a Private item.
+    internal static void Open(PlayerAvatar player, GameObject block)
+    {
+        player.transform.position = block.transform.position;
+        player.GetComponent<PhysGrabber>().Grab(block.GetComponent<PhysGrabObject>());
+        Input.Press(KeyCode.E);
+        Engine.Run(1f);
+    }
+
+    internal static void RegisterContent()
     {
         Valuables.RegisterValuable(Valuable("Valuable Arctic Sample Six Pack", 1500f));
         Valuables.RegisterValuable(Valuable("Valuable Small Potion", 400f));
@@ -108,9 +129,9 @@ internal static class Program
         return item;
     }
 
-    private static PlayerAvatar CreatePlayer()
+    internal static PlayerAvatar CreatePlayer(string name)
     {
-        var go = new GameObject("Player");
+        var go = new GameObject(name);
         PlayerAvatar avatar = go.AddComponent<PlayerAvatar>();
         avatar.steamID = "76561190000000001";
         avatar.photonView = go.AddComponent<PhotonView>();
@@ -121,14 +142,14 @@ internal static class Program
         avatar.playerAvatarVisuals = visuals.AddComponent<PlayerAvatarVisuals>();
         PlayerTumble tumble = go.AddComponent<PlayerTumble>();
         tumble.playerAvatar = avatar;
-        typeof(PlayerAvatar).GetField("tumble", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(avatar, tumble);
+        avatar.tumble = tumble;
         go.AddComponent<PhysGrabber>().playerAvatar = avatar;
         go.AddComponent<PlayerController>().rb = go.AddComponent<Rigidbody>();
         return avatar;
     }
 
     // A truck point and a chain of rooms, each with two connected points 5 m apart.
-    private static void CreateLevel(int rooms)
+    internal static void CreateLevel(int rooms)
     {
         var level = new GameObject("Level Generator").AddComponent<LevelGenerator>();
         LevelPoint previous = level.LevelPathTruck = Point(level, Vector3.zero, null);

@@ -49,8 +49,8 @@ public class PlayerAvatar : MonoBehaviour
     public PlayerHealth playerHealth;
     public PlayerExpression playerExpression;
     public PlayerAvatarVisuals playerAvatarVisuals;
-    internal PlayerTumble tumble;
-    internal bool isTumbling;
+    public PlayerTumble tumble;
+    public bool isTumbling;
 
     // The first avatar is the local player's.
     private void Awake() { if (instance == null) instance = this; }
