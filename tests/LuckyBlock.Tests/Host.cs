@@ -51,6 +51,12 @@ internal static class Host
             e.ConfigWeight.Value = weights.FirstOrDefault(w => w.id == e.Id).weight;
     }
 
+    /// <summary>The key tapped, a frame each time.</summary>
+    internal static void Press(KeyCode key, int times = 1)
+    {
+        for (int i = 0; i < times; i++) { Input.Press(key); Engine.Step(); }
+    }
+
     /// <summary>What the action wrote to the console.</summary>
     internal static string Console(Action action)
     {

@@ -144,25 +144,20 @@ public class JobTests
         Assert.Contains("<b>[ LUCKY BLOCK SETTINGS ]</b>", GUI.Labels);
         Assert.Contains("► Profile: ◀ Default ▶", GUI.Labels);
 
-        Press(KeyCode.DownArrow, 3);
-        Press(KeyCode.RightArrow, 2);   // max spawn distance 100 -> 120 m
+        Host.Press(KeyCode.DownArrow, 3);
+        Host.Press(KeyCode.RightArrow, 2);   // max spawn distance 100 -> 120 m
         Assert.Equal(120f, LuckyBlockSpawner.MaxSpawnDistance);
         Assert.Contains("MaxSpawnDistanceFromTruck = 120", Host.ConfigText);
 
-        Press(KeyCode.DownArrow, 3);
-        Press(KeyCode.Return, 1);   // → Events
-        Press(KeyCode.DownArrow, 2);
-        Press(KeyCode.Return, 1);   // the Lucky list
+        Host.Press(KeyCode.DownArrow, 3);
+        Host.Press(KeyCode.Return, 1);   // → Events
+        Host.Press(KeyCode.DownArrow, 2);
+        Host.Press(KeyCode.Return, 1);   // the Lucky list
         Assert.Contains("<b>[ Events — Lucky ]</b>", GUI.Labels);
 
         Input.Press(KeyCode.F6);
         Engine.Step();
         Assert.DoesNotContain(GUI.Labels, l => l.Contains("Events"));
-    }
-
-    private static void Press(KeyCode key, int times)
-    {
-        for (int i = 0; i < times; i++) { Input.Press(key); Engine.Step(); }
     }
 
     [Fact]
@@ -241,12 +236,12 @@ public class JobTests
         Host.Start();
         PlayerAvatar player = Program.LoadLevel(rooms: 10);
 
-        Press(KeyCode.F9, 1);
+        Host.Press(KeyCode.F9, 1);
         Assert.Equal("[F9] Valuable 'Valuable Museum Boombox' via 'Boombox'", SpawnUtils.LastStatus);
         Assert.Single(Object.FindObjectsOfType<ValuableBoombox>());
-        Press(KeyCode.F10, 1);
+        Host.Press(KeyCode.F10, 1);
         Assert.Equal("[F10] Item 'Item Gun Laser' via 'Gun Laser'", SpawnUtils.LastStatus);
-        Press(KeyCode.F12, 1);
+        Host.Press(KeyCode.F12, 1);
         Engine.Run(2.9f);
         Assert.Empty(EnemyDirector.instance.enemiesSpawned);
         Engine.Run(0.2f);
