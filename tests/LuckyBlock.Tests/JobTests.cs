@@ -206,9 +206,12 @@ public class JobTests
         Assert.Equal(50, Host.Health(player));
         RandomEventRoller.ForceHPLoss(player.playerHealth, "p");
         Assert.Equal(40, Host.Health(player));
+        RandomEventRoller.ForceTumble(player, "p");
+        Assert.True(player.isTumbling);
+        RandomEventRoller.ForceTumble(player, "p");   // already tumbling: left alone
+        Assert.Equal(new[] { "Tumble", "[DEV] HP -10", "SUSTAINED -50 HP (50%)" }, Host.Announced);
         RandomEventRoller.ForceTumbleLock(player, 5f, "p");
         Assert.Equal(39, Host.Health(player));
-        Assert.True(player.isTumbling);
         Assert.Equal(5f, player.tumble.tumbleOverrideTime);
         RandomEventRoller.ForceBoomboxDance(player, 1f, LuckyBlockPlugin.Instance, "p");
         Engine.Step();
