@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace Photon.Pun
 {
-    public enum RpcTarget { All, Others, MasterClient, AllBuffered, OthersBuffered }
+    public enum RpcTarget { All, Others, MasterClient, OthersBuffered }
 
     [AttributeUsage(AttributeTargets.Method)]
     public class PunRPC : Attribute { }
@@ -36,8 +36,7 @@ namespace Photon.Pun
 
         public void RPC(string methodName, RpcTarget target, params object[] parameters)
         {
-            bool here = target == RpcTarget.All || target == RpcTarget.AllBuffered
-                || (target == RpcTarget.MasterClient && PhotonNetwork.IsMasterClient);
+            bool here = target == RpcTarget.All || (target == RpcTarget.MasterClient && PhotonNetwork.IsMasterClient);
             if (!here) return;
             foreach (Component c in gameObject.components.ToList())
             {

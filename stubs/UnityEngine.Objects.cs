@@ -53,7 +53,7 @@ namespace UnityEngine
             var map = new Dictionary<Object, Object>();
             GameObject clone = original.CloneTree(null, map);
             clone.name = original.name + "(Clone)";
-            foreach (Component c in map.Values.OfType<Component>()) Remap(c, map);
+            foreach (Component c in map.Values.OfType<Component>().Where(c => !(c is Transform))) Remap(c, map);
             clone.transform.position = position;
             clone.transform.rotation = rotation;
             foreach (Component c in map.Values.OfType<Component>().ToList()) Engine.Call(c, "Awake");
