@@ -43,6 +43,19 @@ public class LuckyBlockManager : MonoBehaviour
         if (Input.GetKeyDown(KeyCode.F12)) SpawnUtils.SpawnEnemyByName(null);
     }
 
+    // The recent outcomes and profile saves, top-left above the F6 menu's window.
+    private void OnGUI()
+    {
+        if (!LuckyEventLog.Enabled)
+            return;
+        float y = 10f;
+        foreach (RandomEventRoller.EventLogEntry entry in LuckyEventLog.GetVisible())
+        {
+            GUI.Label(new Rect(10f, y, 420f, 22f), entry.Label, GUI.skin.label);
+            y += 22f;
+        }
+    }
+
     private List<GameObject> SpawnPrivate(List<Vector3> positions, List<GameObject> spawned)
     {
         if (SpawnUtils.GetLuckyItem() == null)

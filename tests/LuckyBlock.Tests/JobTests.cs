@@ -192,8 +192,12 @@ public class JobTests
         foreach (string id in new[] { "Valuable", "Item", "Jackpot" })
             LuckyBlockEvents.TriggerSpecific(Host.IndexOf(id), player, Vector3.zero);
 
-        Assert.Equal(new[] { "[Lucky] Jackpot — 3 Valuables", "[Lucky] Random Item" }, Host.Announced);
-        Assert.Equal(Host.Announced, LuckyEventLog.GetVisible().Select(e => e.Label));
+        Engine.Step();
+        Assert.Equal(new[] { "[Lucky] Jackpot — 3 Valuables", "[Lucky] Random Item" }, GUI.Labels);
+
+        LuckyEventLog.ConfigEnabled.Value = false;
+        Engine.Step();
+        Assert.Empty(GUI.Labels);
     }
 
     [Fact]
