@@ -28,6 +28,9 @@ public static class LuckyFx
     private static bool _lowGravActive;
     private static bool _raveActive;
     private static bool _scaleActive;
+    // The level's own ambient light, saved by whichever of blackout and rave starts first and
+    // restored when the last of them ends.
+    private static Color _savedAmbient;
 
     /// <summary>
     /// Runs locally first, then sends to others only in multiplayer private edition; in public
@@ -141,7 +144,7 @@ public static class LuckyFx
             dimmed.Add(new KeyValuePair<Light, float>(l, l.intensity));
             l.intensity = 0.02f;
         }
-        Color ambient = RenderSettings.ambientLight;
+        if (!_raveActive) _savedAmbient = RenderSettings.ambientLight;
         RenderSettings.ambientLight = Color.black;
         yield return new WaitForSeconds(duration);
         foreach (KeyValuePair<Light, float> kv in dimmed)
@@ -149,7 +152,7 @@ public static class LuckyFx
             // Lights destroyed during the wait, such as on level change, are skipped on restore.
             if (kv.Key != null) kv.Key.intensity = kv.Value;
         }
-        RenderSettings.ambientLight = ambient;
+        if (!_raveActive) RenderSettings.ambientLight = _savedAmbient;
         _blackoutActive = false;
     }
 
@@ -183,7 +186,7 @@ public static class LuckyFx
     {
         if (_raveActive) yield break;
         _raveActive = true;
-        Color original = RenderSettings.ambientLight;
+        if (!_blackoutActive) _savedAmbient = RenderSettings.ambientLight;
         float elapsed = 0f;
         while (elapsed < duration)
         {
@@ -192,9 +195,8 @@ public static class LuckyFx
             elapsed += Time.deltaTime;
             yield return null;
         }
-        // The blackout also saves and restores ambient light, so overlapping a rave restores
-        // whichever finished value was saved last.
-        RenderSettings.ambientLight = original;
+        // A blackout still running keeps the level dark.
+        RenderSettings.ambientLight = _blackoutActive ? Color.black : _savedAmbient;
         _raveActive = false;
     }
 

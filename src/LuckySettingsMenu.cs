@@ -165,13 +165,12 @@ public class LuckySettingsMenu : MonoBehaviour
 			HandleHeld(KeyCode.DownArrow, ref _downTimer, dt, NavigateDown);
 			HandleHeld(KeyCode.LeftArrow, ref _leftTimer, dt, HandleLeft);
 			HandleHeld(KeyCode.RightArrow, ref _rightTimer, dt, HandleRight);
-			// Either Enter key confirms.
-			HandleHeld(KeyCode.Return, ref _enterTimer, dt, Activate);
-			// The guard only skips the call when the keypad Enter is untouched. Both Enter keys
-			// share _enterTimer, so holding both at once advances the same accumulator twice per
-			// frame.
+			// Either Enter key confirms. Both share _enterTimer, so while the keypad Enter is down it
+			// alone drives the timer; the main Enter's idle reset would otherwise hold its repeat back.
 			if (Input.GetKeyDown(KeyCode.KeypadEnter) || Input.GetKey(KeyCode.KeypadEnter))
 				HandleHeld(KeyCode.KeypadEnter, ref _enterTimer, dt, Activate);
+			else
+				HandleHeld(KeyCode.Return, ref _enterTimer, dt, Activate);
 		}
 
 		// The save runs only after the last change has been idle for more than 0.5 s of unscaled
@@ -323,7 +322,7 @@ public class LuckySettingsMenu : MonoBehaviour
 			return;
 
 		int headerRows = ScrollHeaderRows();
-		// 560 - 56 - 8 - 40 = 456 pixels, which matches the scroll-view height DrawEventsList
+		// 560 - 122 - 8 - 40 = 390 pixels, which matches the scroll-view height DrawEventsList
 		// computes from the same constants.
 		float viewportHeight = (WIN_H - HeaderHeight()) - PAD - 40f; // Minus the footer strip.
 		// Row 2, the first event, sits at offset 0; row 5 sits at 3 * 22 = 66.
@@ -349,7 +348,8 @@ public class LuckySettingsMenu : MonoBehaviour
 		}
 	}
 
-	private float HeaderHeight() => 56f;
+	/// <summary>Top padding, title, two rows and the two-row warning above the Events list's scroll view.</summary>
+	private float HeaderHeight() => PAD + 26f + ROW_H * 4;
 
 	/// <summary>
 	/// Decides what ←/→ do on the current row. Slider rows adjust a value, ForwardNav rows treat →
@@ -757,8 +757,8 @@ public class LuckySettingsMenu : MonoBehaviour
 		DrawResetWarning(cx, cy, cw);
 		cy += ROW_H * 2;
 
-		// The same 456-pixel height SyncScroll assumes: the header (26 px), two rows and a two-row
-		// warning take 56 + 44 = 100 pixels.
+		// The same 390-pixel height SyncScroll assumes: the padding (8 px), the header (26 px), two
+		// rows and a two-row warning take 122 pixels.
 		float scrollHeight = WIN_H - (cy - winY) - PAD - 40;
 		// The content is at least as tall as the view, so a short list shows no scrollbar.
 		float contentH = Mathf.Max(_eventsCache.Count * ROW_H, scrollHeight);

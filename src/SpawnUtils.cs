@@ -592,42 +592,46 @@ internal static class SpawnUtils
 
         // Single-player: manual instantiation.
         _spawning = true;
-
-        // Bypass the enemy director's allowances.
-        typeof(LevelGenerator)
-            .GetField("EnemiesSpawned", BindingFlags.NonPublic | BindingFlags.Instance)
-            ?.SetValue(LevelGenerator.Instance, -1);
-
-        // Only the first spawn object of the setup is created.
-        GameObject go = UnityEngine.Object.Instantiate(setup.spawnObjects[0].Prefab, pos, Quaternion.identity);
-        var parent = go.GetComponent<EnemyParent>();
-        if (parent != null)
+        try
         {
-            // Marks the parent as already set up so its own setup path does not run on the manual
-            // instance.
-            typeof(EnemyParent)
-                .GetField("SetupDone", BindingFlags.NonPublic | BindingFlags.Instance)
-                ?.SetValue(parent, true);
+            // Bypass the enemy director's allowances.
+            typeof(LevelGenerator)
+                .GetField("EnemiesSpawned", BindingFlags.NonPublic | BindingFlags.Instance)
+                ?.SetValue(LevelGenerator.Instance, -1);
 
-            var enemy = go.GetComponentInChildren<Enemy>();
-            enemy?.EnemyTeleported(pos);
-            EnemyDirector.instance.FirstSpawnPointAdd(parent);
-            EnemyDirector.instance.enemiesSpawned.Add(parent);
-            // Registers every current player with the enemy by view ID.
-            foreach (var p in SemiFunc.PlayerGetAll())
-                enemy?.PlayerAdded(p.photonView.ViewID);
+            // Only the first spawn object of the setup is created.
+            GameObject go = UnityEngine.Object.Instantiate(setup.spawnObjects[0].Prefab, pos, Quaternion.identity);
+            var parent = go.GetComponent<EnemyParent>();
+            if (parent != null)
+            {
+                // Marks the parent as already set up so its own setup path does not run on the manual
+                // instance.
+                typeof(EnemyParent)
+                    .GetField("SetupDone", BindingFlags.NonPublic | BindingFlags.Instance)
+                    ?.SetValue(parent, true);
 
-            LastStatus = $"Enemy '{setup.name}' spawned at {pos:F0} (SP)";
+                var enemy = go.GetComponentInChildren<Enemy>();
+                enemy?.EnemyTeleported(pos);
+                EnemyDirector.instance.FirstSpawnPointAdd(parent);
+                EnemyDirector.instance.enemiesSpawned.Add(parent);
+                // Registers every current player with the enemy by view ID.
+                foreach (var p in SemiFunc.PlayerGetAll())
+                    enemy?.PlayerAdded(p.photonView.ViewID);
+
+                LastStatus = $"Enemy '{setup.name}' spawned at {pos:F0} (SP)";
+            }
+            else
+            {
+                LastStatus = $"Enemy '{setup.name}': EnemyParent component missing";
+            }
+
+            Debug.Log($"[SpawnUtils] {LastStatus}");
         }
-        else
+        finally
         {
-            LastStatus = $"Enemy '{setup.name}': EnemyParent component missing";
+            // Also cleared when the setup throws, so later spawns are not blocked.
+            _spawning = false;
         }
-
-        Debug.Log($"[SpawnUtils] {LastStatus}");
-        // Not reached if anything above throws, which would leave spawning blocked until the flag
-        // is reset.
-        _spawning = false;
     }
 
     private static void ActivateIfExplosive(GameObject spawned)

@@ -78,7 +78,11 @@ namespace UnityEngine
             while (r.Stack.Count > 0)
             {
                 IEnumerator top = r.Stack.Peek();
-                if (!top.MoveNext()) { r.Stack.Pop(); continue; }
+                bool more;
+                // As in Unity, a coroutine that throws is logged and stopped; the frame goes on.
+                try { more = top.MoveNext(); }
+                catch (Exception e) { Debug.LogError(e); Routines.Remove(r); return; }
+                if (!more) { r.Stack.Pop(); continue; }
                 object current = top.Current;
                 if (current is IEnumerator nested) { r.Stack.Push(nested); continue; }
                 if (current is WaitForSeconds w)

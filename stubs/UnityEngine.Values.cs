@@ -1,6 +1,7 @@
 // Stand-in for Unity's physics, rendering, audio, IMGUI and JsonUtility surface. Values only: no physics
 // engine, no renderer and no sound. Raycasts hit nothing; GUI labels drawn in a frame are kept as text
-// (GUI.Labels) so the host can read the menu; JsonUtility hands public fields to System.Text.Json.
+// (GUI.Labels), less those scrolled out of a scroll view, so the host can read the menu; JsonUtility
+// hands public fields to System.Text.Json.
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
@@ -170,9 +171,20 @@ namespace UnityEngine
         public static IReadOnlyList<string> Labels => labels;
 
         public static void Box(Rect position, string text) { if (text.Length > 0) labels.Add(text); }
-        public static void Label(Rect position, string text, GUIStyle style) => labels.Add(text);
-        public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) => scrollPosition;
-        public static void EndScrollView() { }
+        // While a scroll view is open, the visible band of its content; a label not wholly inside is not seen.
+        private static (float top, float bottom)? scrollBand;
+
+        public static void Label(Rect position, string text, GUIStyle style)
+        {
+            if (scrollBand is not { } band || (position.y >= band.top && position.y + position.height <= band.bottom))
+                labels.Add(text);
+        }
+        public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect)
+        {
+            scrollBand = (scrollPosition.y, scrollPosition.y + position.height);
+            return scrollPosition;
+        }
+        public static void EndScrollView() => scrollBand = null;
     }
 
     public static class JsonUtility

@@ -25,6 +25,15 @@ public class FxRulesTests
         Assert.Equal(0.5f, player.playerAvatarVisuals.transform.localScale.x);
         Engine.Run(1f);
         Assert.Equal(1f, player.playerAvatarVisuals.transform.localScale.x);
+
+        Color ambient = RenderSettings.ambientLight;
+        LuckyFx.Run("rave");   // 20 s, overlapped by a 30 s blackout that ends last
+        Engine.Run(1f);
+        LuckyFx.Run("blackout");
+        Engine.Run(20f);
+        Assert.Equal(Color.black, RenderSettings.ambientLight);
+        Engine.Run(11f);
+        Assert.Equal(ambient, RenderSettings.ambientLight);
     }
 
     [Fact]

@@ -26,7 +26,7 @@ internal static class Host
         PhotonNetwork.InRoom = false;
         PhotonNetwork.IsMasterClient = true;
         RandomEventRoller.EventLog.Clear();
-        foreach (FieldInfo running in typeof(LuckyFx).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+        foreach (FieldInfo running in typeof(LuckyFx).GetFields(BindingFlags.Static | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(bool)))
             running.SetValue(null, false);   // effects cut short by the previous session
         Paths.ConfigPath = configPath ?? Directory.CreateTempSubdirectory("luckyblock").FullName;
         return Program.LoadPlugin();

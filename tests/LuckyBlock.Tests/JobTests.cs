@@ -154,6 +154,8 @@ public class JobTests
         Host.Press(KeyCode.DownArrow, 2);
         Host.Press(KeyCode.Return, 1);   // the Lucky list
         Assert.Contains("<b>[ Events — Lucky ]</b>", GUI.Labels);
+        Host.Press(KeyCode.DownArrow, 19);   // the last event, scrolled into view
+        Assert.Contains(GUI.Labels, l => l.StartsWith("► "));
 
         Input.Press(KeyCode.F6);
         Engine.Step();
@@ -254,6 +256,9 @@ public class JobTests
         Engine.Run(0.2f);
 
         EnemyParent enemy = Assert.Single(EnemyDirector.instance.enemiesSpawned);
+        SpawnUtils.SpawnSpecificEnemy(new EnemySetup(), Vector3.zero, null);   // no spawn object: the setup throws
+        Engine.Run(3.1f);
+        Assert.False(SpawnUtils._spawning);
         Assert.Equal(player.transform.position + new Vector3(0f, 0.5f, 3f), enemy.GetComponentInChildren<Enemy>().transform.position);
         SpawnUtils._spawning = true;   // as during the single-player setup
         enemy.Despawn();
