@@ -47,12 +47,12 @@ internal static class EventHelpers
         if (_reflected) return;
         _reflected = true;
         Type t = typeof(ValuableObject);
-        const BindingFlags pub = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
-        _fValCurrent = t.GetField("dollarValueCurrent", pub);
-        _fValOriginal = t.GetField("dollarValueOriginal", pub);
-        _fValSet = t.GetField("dollarValueSet", pub);
-        _fExtCurrent = typeof(RoundDirector).GetField("extractionPointCurrent", pub);
-        _fGrabbedObj = typeof(PhysGrabber).GetField("grabbedPhysGrabObject", pub);
+        const BindingFlags anyInstance = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+        _fValCurrent = t.GetField("dollarValueCurrent", anyInstance);
+        _fValOriginal = t.GetField("dollarValueOriginal", anyInstance);
+        _fValSet = t.GetField("dollarValueSet", anyInstance);
+        _fExtCurrent = typeof(RoundDirector).GetField("extractionPointCurrent", anyInstance);
+        _fGrabbedObj = typeof(PhysGrabber).GetField("grabbedPhysGrabObject", anyInstance);
     }
 
     private static FieldInfo _fExtCurrent, _fGrabbedObj;
@@ -230,7 +230,7 @@ internal static class EventHelpers
 
         PhysGrabObjectImpactDetector det = v.GetComponent<PhysGrabObjectImpactDetector>();
         // The 4-second impact grace keeps landing loot from breaking.
-        if (det != null) det.ImpactDisable(4f); // spawn-grace: no breakage on landing
+        if (det != null) det.ImpactDisable(IMPACT_GRACE_SECONDS); // spawn-grace: no breakage on landing
 
         Rigidbody rb = o.rb;
         // Kinematic bodies are left alone; their velocity is not used.
