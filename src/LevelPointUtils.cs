@@ -13,6 +13,7 @@ internal static class LevelPointUtils
     // Reachable points below this share of the level's total => the graph walk
     // found a broken island, not a real maze. Fall back to distance-from-truck.
     private const float MIN_REACHABLE_SHARE = 0.25f;
+    private const float GRAPH_POLL_SECONDS = 0.25f;
 
     private static FieldInfo _fModuleConnected;
     private static bool _reflected;
@@ -40,11 +41,11 @@ internal static class LevelPointUtils
     // Waits until the graph is ready or `timeout`, then one extra settling wait.
     internal static IEnumerator WaitForGraph(float timeout = 20f)
     {
-        // Polls every 0.25s, reusing the share constant as the interval, until ready or timeout,
-        // so a graph that never settles still continues after about 20s.
-        for (float waited = 0f; !IsGraphReady() && waited < timeout; waited += MIN_REACHABLE_SHARE)
-            yield return new WaitForSecondsRealtime(MIN_REACHABLE_SHARE);
-        yield return new WaitForSecondsRealtime(MIN_REACHABLE_SHARE);
+        // Polls every 0.25s until ready or timeout, so a graph that never settles still continues
+        // after about 20s.
+        for (float waited = 0f; !IsGraphReady() && waited < timeout; waited += GRAPH_POLL_SECONDS)
+            yield return new WaitForSecondsRealtime(GRAPH_POLL_SECONDS);
+        yield return new WaitForSecondsRealtime(GRAPH_POLL_SECONDS);
     }
 
     // ---- point collection -------------------------------------------------------

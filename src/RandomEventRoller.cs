@@ -10,6 +10,7 @@ public static class RandomEventRoller
     public const float HP_CHANCE = 31f;
     public const float BOOMBOX_CHANCE = 10f;
     public const float BOOMBOX_DURATION = 20f;
+    private const float BOOMBOX_MUSIC_RANGE = 20f;
     public const float SPAWN_GATE = 85f;
     public const float MONSTER_CHANCE = 12f;
     public const float ITEM_CHANCE = 24f;
@@ -223,8 +224,7 @@ public static class RandomEventRoller
             musicSrc.loop         = true;
             musicSrc.spatialBlend = 1f;                 
             musicSrc.minDistance  = 2f;
-            // Audible range reuses the duration constant, so 20 units.
-            musicSrc.maxDistance  = BOOMBOX_DURATION;
+            musicSrc.maxDistance  = BOOMBOX_MUSIC_RANGE;
             musicSrc.volume       = 1.2f;
             musicSrc.Play();
         }
