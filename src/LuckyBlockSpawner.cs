@@ -188,8 +188,8 @@ internal static class LuckyBlockSpawner
     private static void FallbackSpawn(int count)
     {
         Debug.LogWarning("[LuckyBlock] No interior LevelPathPoints — using fallback ring.");
-        var truck = PlayerAvatar.instance;
-        if (truck == null || LuckyBlockManager.Instance == null) return;
+        var player = PlayerAvatar.instance;
+        if (player == null || LuckyBlockManager.Instance == null) return;
         var positions = new List<Vector3>(count);
         for (int i = 0; i < count; i++)
         {
@@ -201,11 +201,11 @@ internal static class LuckyBlockSpawner
             Vector3 spawnPos;
             // Casts down from 5 m above to find the floor; on a miss the point stays at player
             // height plus 0.4 m.
-            if (Physics.Raycast(truck.transform.position + intended + Vector3.up * 5f,
+            if (Physics.Raycast(player.transform.position + intended + Vector3.up * 5f,
                     Vector3.down, out var hit, 12f))
                 spawnPos = hit.point + Vector3.up * 0.4f;
             else
-                spawnPos = truck.transform.position + intended + Vector3.up * 0.4f;
+                spawnPos = player.transform.position + intended + Vector3.up * 0.4f;
             positions.Add(spawnPos);
         }
         LuckyBlockManager.Instance.SpawnBlocks(positions);
