@@ -20,8 +20,7 @@ public class LuckyBlockPlugin : BaseUnityPlugin
     internal static NetworkedEvent FxEvent { get; private set; }
     private static void OnSkinEvent(EventData e)
     {
-        object data = e?.CustomData;
-        if (data is int viewId) StartManagedCoroutine(SkinWhenReady(viewId));
+        if (e?.CustomData is int viewId) StartManagedCoroutine(SkinWhenReady(viewId));
     }
     private static IEnumerator SkinWhenReady(int viewID)
     {

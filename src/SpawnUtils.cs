@@ -569,8 +569,7 @@ internal static class SpawnUtils
         LastStatus = $"[F12] Enemy '{pick.name}' via '{matchedTerm}', spawning in 3s...";
         Debug.Log($"[SpawnUtils] {LastStatus}");
 
-        var avatar = PlayerAvatar.instance;
-        Vector3 pos = GetSpawnPositionInFront(avatar);
+        Vector3 pos = GetSpawnPositionInFront(PlayerAvatar.instance);
 
         // The enemy spawns 3 s after this call, at the position captured now, even if the player
         // has moved.
