@@ -322,9 +322,8 @@ public class LuckySettingsMenu : MonoBehaviour
 			return;
 
 		int headerRows = ScrollHeaderRows();
-		// 560 - 122 - 8 - 40 = 390 pixels, which matches the scroll-view height DrawEventsList
-		// computes from the same constants.
-		float viewportHeight = (WIN_H - HeaderHeight()) - PAD - 40f; // Minus the footer strip.
+		// The same height DrawEventsList gives its scroll view.
+		float viewportHeight = ScrollViewHeight();
 		// Row 2, the first event, sits at offset 0; row 5 sits at 3 * 22 = 66.
 		float rowTop = (_selectedIndex - headerRows) * ROW_H;
 		float rowBottom = rowTop + ROW_H;
@@ -350,6 +349,9 @@ public class LuckySettingsMenu : MonoBehaviour
 
 	/// <summary>Top padding, title, two rows and the two-row warning above the Events list's scroll view.</summary>
 	private float HeaderHeight() => PAD + 26f + ROW_H * 4;
+
+	/// <summary>560 - 122 - 8 - 40 = 390 pixels: the window less the header, the bottom padding and the footer strip.</summary>
+	private float ScrollViewHeight() => (WIN_H - HeaderHeight()) - PAD - 40f;
 
 	/// <summary>
 	/// Decides what ←/→ do on the current row. Slider rows adjust a value, ForwardNav rows treat →
@@ -644,7 +646,7 @@ public class LuckySettingsMenu : MonoBehaviour
 				DrawEventsPick(cx, cy, cw);
 				break;
 			case Page.EventsList:
-				DrawEventsList(cx, cy, cw, winY);
+				DrawEventsList(cx, cy, cw);
 				break;
 		}
 
@@ -743,7 +745,7 @@ public class LuckySettingsMenu : MonoBehaviour
 		GUI.color = Color.white;
 	}
 
-	private void DrawEventsList(float cx, float cy, float cw, float winY)
+	private void DrawEventsList(float cx, float cy, float cw)
 	{
 		GUI.color = COL_GOLD;
 		GUI.Label(new Rect(cx, cy, cw, ROW_H), $"<b>[ Events — {_eventsCategory} ]</b>", _labelStyle);
@@ -757,9 +759,8 @@ public class LuckySettingsMenu : MonoBehaviour
 		DrawResetWarning(cx, cy, cw);
 		cy += ROW_H * 2;
 
-		// The same 390-pixel height SyncScroll assumes: the padding (8 px), the header (26 px), two
-		// rows and a two-row warning take 122 pixels.
-		float scrollHeight = WIN_H - (cy - winY) - PAD - 40;
+		// The same height SyncScroll assumes.
+		float scrollHeight = ScrollViewHeight();
 		// The content is at least as tall as the view, so a short list shows no scrollbar.
 		float contentH = Mathf.Max(_eventsCache.Count * ROW_H, scrollHeight);
 
