@@ -82,7 +82,7 @@ public class EvEarthquake : LuckyEvent
             rb.AddForce(force, ForceMode.VelocityChange);
         }
         // The parameters are passed as one comma-separated string.
-        LuckyFx.Broadcast("shake", "5,1.5"); // shake for everyone
+        LuckyFx.Broadcast(LuckyFx.SHAKE, "5,1.5"); // shake for everyone
     }
 }
 

@@ -6,5 +6,5 @@ public class EvGiantPlayers : LuckyEvent
     public override string Id => "GiantPlayers"; public override string Label => "Growth Spurt — giant avatars for 30s";
     public override LuckyEventCategory Category => LuckyEventCategory.Wacky; public override float DefaultWeight => 2f;
     public override bool RequiresAllClients => true;
-    public override void Execute(LuckyEventContext ctx) { LuckyFx.Broadcast("avatarscale", "1.6,30"); }
+    public override void Execute(LuckyEventContext ctx) { LuckyFx.Broadcast(LuckyFx.AVATAR_SCALE, "1.6,30"); }
 }

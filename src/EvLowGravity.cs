@@ -6,5 +6,5 @@ public class EvLowGravity : LuckyEvent
     public override string Id => "LowGravity"; public override string Label => "Low Gravity — 20s of moon physics";
     public override LuckyEventCategory Category => LuckyEventCategory.Wacky; public override float DefaultWeight => 3f;
     public override bool RequiresAllClients => true;
-    public override void Execute(LuckyEventContext ctx) { LuckyFx.Broadcast("lowgrav", "20"); }
+    public override void Execute(LuckyEventContext ctx) { LuckyFx.Broadcast(LuckyFx.LOW_GRAVITY, "20"); }
 }

@@ -59,7 +59,7 @@ internal static class EventHelpers
 
     private static bool _reflected;
 
-    internal static void Announce(string label) => LuckyFx.Broadcast("announce", label);
+    internal static void Announce(string label) => LuckyFx.Broadcast(LuckyFx.ANNOUNCE, label);
 
     internal static List<PlayerAvatar> GetAllPlayers()
     {
@@ -84,7 +84,7 @@ internal static class EventHelpers
         {
             Photon.Pun.PhotonView pv = avatar.GetComponent<Photon.Pun.PhotonView>();
             if (pv != null)
-                LuckyFx.Broadcast("teleport",
+                LuckyFx.Broadcast(LuckyFx.TELEPORT,
                     string.Format(CultureInfo.InvariantCulture, "{0},{1:F2},{2:F2},{3:F2}", pv.ViewID, pos.x, pos.y, pos.z));
         }
     }
