@@ -17,7 +17,7 @@ public class EvHoardersCurse : LuckyEvent
         float off = 1.35f;
         foreach (var v in EventHelpers.GetLooseValuables(false))
         {
-            int n = i; i++;
+            int n = i++;
             // Fills layers of 16 slots; valuable 17 starts the second layer.
             int col = n % 16; int layer = n / 16;
             // A 4 by 4 grid with 0.9 spacing, shifted by 1.35 so it is centred on the point (−1.35

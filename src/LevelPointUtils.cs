@@ -132,11 +132,10 @@ internal static class LevelPointUtils
     // the floor instead of inside level geometry.
     internal static Vector3 ToSpawnPosition(LevelPoint lp)
     {
-        RaycastHit hit;
         // Casts from 1.5m above down to 6m, so ground up to 4.5m below counts; it lands 0.4m above
         // the hit, else 0.5m above the point.
         if (Physics.Raycast(lp.transform.position + Vector3.up * 1.5f, Vector3.down,
-                            out hit, 6f, ~0, QueryTriggerInteraction.Ignore))
+                            out RaycastHit hit, 6f, ~0, QueryTriggerInteraction.Ignore))
             return hit.point + Vector3.up * 0.4f;
         return lp.transform.position + Vector3.up * 0.5f;
     }

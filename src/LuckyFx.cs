@@ -122,8 +122,7 @@ public static class LuckyFx
         if (string.IsNullOrEmpty(args)) return fallback;
         string[] parts = args.Split(',');
         if (index >= parts.Length) return fallback;
-        float f;
-        return float.TryParse(parts[index], NumberStyles.Float, CultureInfo.InvariantCulture, out f) ? f : fallback;
+        return float.TryParse(parts[index], NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : fallback;
     }
 
     // ===================================================================

@@ -166,7 +166,7 @@ public static class RandomEventRoller
         // By default a player already tumbling is left alone and nothing is logged.
         if (!ignoreAlreadyTumbling && _fieldIsTumbling != null && (bool)_fieldIsTumbling.GetValue(avatar)) return;
         tumble.TumbleSet(true, false);
-        LogEvent($"Tumble", playerName);
+        LogEvent("Tumble", playerName);
     }
 
     /// <summary>Busca cualquier clip de boombox en la escena o en el catálogo de valiosos.</summary>
@@ -330,7 +330,7 @@ public static class RandomEventRoller
 
         // A fixed large amount meant to exceed any max health.
         _methodHurtOther.Invoke(pHealth, new object[] { 99999, Vector3.zero, false, -1, false });
-        LogEvent($"ANTI-SPAM: KILLED", playerName);
+        LogEvent("ANTI-SPAM: KILLED", playerName);
         Debug.Log("[DontScream] Anti-spam kill applied.");
     }
 }
