@@ -113,9 +113,9 @@ public class LuckySettingsMenu : MonoBehaviour
 
 	// Main rows: 0 Profile, 1 Blocks, 2 Edition, 3 Max spawn distance, 4 Block density,
 	// 5 Teleport value loss, 6 → Events.
-	private const int MAIN_ITEMS_BASE = 7;
+	private const int MAIN_ITEMS = 7;
 
-	private int MainItemCount() => MAIN_ITEMS_BASE;
+	private int MainItemCount() => MAIN_ITEMS;
 
 	// Events pick rows: back, reset all, then one per category.
 	private const int EVENTSPICK_ITEMS = 1 /* back */ + 1 /* reset */ + 4 /* categories */;
